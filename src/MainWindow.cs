@@ -20,8 +20,8 @@ namespace xj_launcher
     {
         private WebBrowser web;
         //资源下载地址
-        private string downVerUrl = "http://cdn.game-launcher.example/xuanji/channel_sb/ver.ini";
-        private string downZipUrl = "http://cdn.game-launcher.example/xuanji/channel_sb/XuanJi.7z";
+        private string downVerUrl = Settings.Default.DownVerUrl;
+        private string downZipUrl = Settings.Default.DownZipUrl;
         //资源下载到本地路径
         private string saveVerPath = Directory.GetCurrentDirectory() + "/ver.ini";
         private string saveZipPath = Directory.GetCurrentDirectory() + "/XuanJi.7z";
@@ -49,7 +49,7 @@ namespace xj_launcher
 
         private void WebBrowserNavigate()
         {
-            web.Navigate(new Uri("http://login.game-portal.example/xj/login/index.php"));
+            web.Navigate(new Uri(Settings.Default.LoginUrl));
             web.LoadCompleted += LoadCompletedEvent;
         }
         //鼠标按下事件

@@ -16,5 +16,38 @@ namespace xj_launcher.Properties
                 return defaultInstance;
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://cdn.game-launcher.example/xuanji/channel_sb/ver.ini")]
+        public string DownVerUrl
+        {
+            get
+            {
+                return ((string)(this["DownVerUrl"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://cdn.game-launcher.example/xuanji/channel_sb/XuanJi.7z")]
+        public string DownZipUrl
+        {
+            get
+            {
+                return ((string)(this["DownZipUrl"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://login.game-portal.example/xj/login/index.php")]
+        public string LoginUrl
+        {
+            get
+            {
+                return ((string)(this["LoginUrl"]));
+            }
+        }
     }
 }
