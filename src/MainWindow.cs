@@ -24,6 +24,8 @@ namespace xj_launcher
         private string downZipUrl = Settings.Default.DownZipUrl;
         //资源下载到本地路径
         private string saveVerPath = Directory.GetCurrentDirectory() + "/ver.ini";
+        //新版本文件, 解压成功后才替换ver.ini
+        private string saveNewVerPath = Directory.GetCurrentDirectory() + "/ver.ini.new";
         private string saveZipPath = Directory.GetCurrentDirectory() + "/XuanJi.7z";
         //GAME_DIR游戏文件夹路径
         private string saveGamePath = Directory.GetCurrentDirectory();
@@ -31,6 +33,9 @@ namespace xj_launcher
         private string startGamePath = Directory.GetCurrentDirectory() + "/XuanJi/玄机.exe";
         //解压工具路径
         private static string _7z32InstallPath = Directory.GetCurrentDirectory() + "/7z32.exe";
+        //下载解压未完成时, 登录后的启动参数留到完成后再启动游戏
+        private bool downloading = false;
+        private string pendingArg = null;
         public MainWindow()
         {
             this.InitializeComponent();
@@ -77,7 +82,13 @@ namespace xj_launcher
         {
             WebRequest request = WebRequest.Create(downVerUrl);
             WebResponse response = null;
-            response = request.GetResponse();
+            try
+            {
+                response = request.GetResponse();
+            }
+            catch (WebException)
+            {
+            }
             if (response == null)
             {
                 return;
@@ -108,7 +119,7 @@ namespace xj_launcher
                 }
                 else
                 {
-                    Stream fileWriter = new FileStream(saveVerPath, FileMode.Create);
+                    Stream fileWriter = new FileStream(saveNewVerPath, FileMode.Create);
                     fileWriter.Write(bptest, 0, bptest.Length);
                     fileWriter.Flush();
                     fileWriter.Close();
@@ -118,7 +129,7 @@ namespace xj_launcher
             {
                 byte[] bptest = new byte[1024];
 
-                Stream downFile = new FileStream(saveVerPath, FileMode.Create);
+                Stream downFile = new FileStream(saveNewVerPath, FileMode.Create);
                 int read = sm.Read(bptest, 0, bptest.Length);
 
                 while(read > 0)
@@ -137,13 +148,20 @@ namespace xj_launcher
         {
             WebResponse response = null;
             WebRequest request = WebRequest.Create(downZipUrl);
-            response = request.GetResponse();
+            try
+            {
+                response = request.GetResponse();
+            }
+            catch (WebException)
+            {
+            }
             if (response == null)
             {
                 return;
             }
 
             pbDown.Maximum = response.ContentLength;
+            downloading = true;
 
             ThreadPool.QueueUserWorkItem(new WaitCallback((object obj) =>
             {
@@ -163,7 +181,25 @@ namespace xj_launcher
                 }
                 sm.Close();
                 send.Close();
-                DecompressFileToDestDirectory(saveZipPath, saveGamePath);
+                bool done = DecompressFileToDestDirectory(saveZipPath, saveGamePath);
+                if (done)
+                {
+                    File.Delete(saveVerPath);
+                    File.Move(saveNewVerPath, saveVerPath);
+                }
+                pbDown.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    if (!done)
+                    {
+                        pbLbl.Content = "解压失败";
+                        return;
+                    }
+                    downloading = false;
+                    if (pendingArg != null)
+                    {
+                        StartGame(pendingArg);
+                    }
+                }));
             }), null);
         }
 
@@ -174,7 +210,7 @@ namespace xj_launcher
             pbLbl.Content = (value / pbDown.Maximum * 100).ToString("f2") + "%";
         }
 
-        public static void DecompressFileToDestDirectory(string strInFilePath, string strOutDirectoryPath)
+        public static bool DecompressFileToDestDirectory(string strInFilePath, string strOutDirectoryPath)
         {
             Process process = new Process();
             process.StartInfo.FileName = _7z32InstallPath;
@@ -182,8 +218,14 @@ namespace xj_launcher
             process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             process.Start();
             process.WaitForExit();
+            int exitCode = process.ExitCode;
             process.Close();
+            if (exitCode != 0)
+            {
+                return false;//解压失败, 保留压缩包
+            }
             File.Delete(strInFilePath);//删除压缩包
+            return true;
         }
 
         private void LoadCompletedEvent(object sender, NavigationEventArgs e)
@@ -244,6 +286,11 @@ namespace xj_launcher
 
         private void StartGame(string arg)
         {
+            if (downloading)
+            {
+                pendingArg = arg;
+                return;
+            }
             ProcessStartInfo startInfo = new ProcessStartInfo();
             startInfo.FileName = startGamePath;
             startInfo.UseShellExecute = false;
