@@ -96,22 +96,22 @@ namespace xj_launcher
             Stream sm = response.GetResponseStream();
             if(haveVer)
             {
-                byte[] bytes1 = File.ReadAllBytes(saveVerPath);
-                string str1 = BitConverter.ToString(MD5.Create().ComputeHash(bytes1)).Replace("-", "").ToLower();
+                byte[] localVer = File.ReadAllBytes(saveVerPath);
+                string localVerMd5 = BitConverter.ToString(MD5.Create().ComputeHash(localVer)).Replace("-", "").ToLower();
                 MemoryStream ms = new MemoryStream();
-                byte[] bptest = new byte[1024];
-                int read = sm.Read(bptest, 0, bptest.Length);
+                byte[] buffer = new byte[1024];
+                int read = sm.Read(buffer, 0, buffer.Length);
                 while(read > 0)
                 {
-                    ms.Write(bptest, 0, read);
-                    read = sm.Read(bptest, 0, bptest.Length);
+                    ms.Write(buffer, 0, read);
+                    read = sm.Read(buffer, 0, buffer.Length);
                 }
-                bptest = ms.ToArray();
-                string str2 = BitConverter.ToString(MD5.Create().ComputeHash(bptest)).Replace("-", "").ToLower();
+                buffer = ms.ToArray();
+                string serverVerMd5 = BitConverter.ToString(MD5.Create().ComputeHash(buffer)).Replace("-", "").ToLower();
 
                 sm.Close();
 
-                if(str2.Equals(str1))
+                if(serverVerMd5.Equals(localVerMd5))
                 {
                     pbDown.Maximum = 100;
                     SetProgressBar(100);
@@ -120,22 +120,22 @@ namespace xj_launcher
                 else
                 {
                     Stream fileWriter = new FileStream(saveNewVerPath, FileMode.Create);
-                    fileWriter.Write(bptest, 0, bptest.Length);
+                    fileWriter.Write(buffer, 0, buffer.Length);
                     fileWriter.Flush();
                     fileWriter.Close();
                 }
             }
             else
             {
-                byte[] bptest = new byte[1024];
+                byte[] buffer = new byte[1024];
 
                 Stream downFile = new FileStream(saveNewVerPath, FileMode.Create);
-                int read = sm.Read(bptest, 0, bptest.Length);
+                int read = sm.Read(buffer, 0, buffer.Length);
 
                 while(read > 0)
                 {
-                    downFile.Write(bptest, 0, read);
-                    read = sm.Read(bptest, 0, bptest.Length);
+                    downFile.Write(buffer, 0, read);
+                    read = sm.Read(buffer, 0, buffer.Length);
                 }
                 sm.Close();
                 downFile.Close();
@@ -166,21 +166,21 @@ namespace xj_launcher
             ThreadPool.QueueUserWorkItem(new WaitCallback((object obj) =>
             {
                 Stream sm = response.GetResponseStream();
-                Stream send = new FileStream(saveZipPath, FileMode.Create);
-                byte[] bptest = new byte[1024];
+                Stream zipFile = new FileStream(saveZipPath, FileMode.Create);
+                byte[] buffer = new byte[1024];
 
                 long total = 0;
-                int read = sm.Read(bptest, 0, bptest.Length);
+                int read = sm.Read(buffer, 0, buffer.Length);
                 while (read > 0)
                 {
                     //进度条-当前下载大小
-                    send.Write(bptest, 0, read);
+                    zipFile.Write(buffer, 0, read);
                     total += read;
                     pbDown.Dispatcher.BeginInvoke(new ProgressBarSetter(SetProgressBar), total);//进度条
-                    read = sm.Read(bptest, 0, bptest.Length);
+                    read = sm.Read(buffer, 0, buffer.Length);
                 }
                 sm.Close();
-                send.Close();
+                zipFile.Close();
                 bool done = DecompressFileToDestDirectory(saveZipPath, saveGamePath);
                 if (done)
                 {
