@@ -45,8 +45,7 @@ namespace xj_launcher
             this.title_name.MouseDown += new MouseButtonEventHandler(this.OnMouseDown);
             pbLbl.Content = "";
 
-            WebBrowserWindow winWeb = new WebBrowserWindow(this.BdBrowser);//初始化web控件
-            web = winWeb.WebBrowser;
+            web = new WebBrowserWindow(this.BdBrowser).WebBrowser;//初始化web控件
 
             DownloadVersion(File.Exists(saveVerPath));
             WebBrowserNavigate();
@@ -249,8 +248,7 @@ namespace xj_launcher
             string openId = "";
             string platform = "";
             string skey = "";
-            string[] _tmp_strs = _url.Split('?')[1].Split('&');
-            foreach (string str in _tmp_strs)
+            foreach (string str in _url.Split('?')[1].Split('&'))
             {
                 if (str.Contains("token_8090"))
                 {
